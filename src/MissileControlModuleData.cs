@@ -7,9 +7,9 @@ public class MissileControlModuleData : AngularModuleData {
 	
 	public MissileControlModuleData(Module template, int parent) : base(template, parent){}
 	
-	// A slot is free again once its missile no longer exists, stored or deployed.
+	// A slot is free again once its missile is neither being fired nor flying.
 	public int getAvailableSlots(){
-		controlledMissiles.RemoveAll(id => GameController.fromID(id) == null && GameController.storedFromID(id) == null);
+		controlledMissiles.RemoveAll(id => GameController.fromID(id) == null && GameController.storedFromID(id)?.getLoadingState() != LoadingState.BeingFired);
 		return ((AngularModule) template).slots - controlledMissiles.Count;
 	}
 	

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// The requests of the game. There is no game server: each one is applied to the local game at once.
@@ -41,6 +42,10 @@ public class Requests {
 	public static void landOn(DeployedUnit unit, DeployedUnit target){
 		unit.setTarget(target);
 		Vector away = unit.getPosition() - target.getPosition();
+		// A unit still on its target comes in from behind it.
+		if(away.x() == 0 && away.y() == 0){
+			away = new Vector(-Mathf.Cos(target.getAngle()), -Mathf.Sin(target.getAngle()), 0);
+		}
 		away = new Vector(away.x(), away.y(), 0).normalized();
 		List<Waypoint> waypoints = new List<Waypoint>();
 		foreach(Tuple<float, float> point in unit.getLandingPattern()){

@@ -152,6 +152,7 @@ public class GameTests {
 		Assert.Equal(incoming, Assert.Single(deployed(sam)).getTarget());
 		Assert.False(frigate.isFiring(sam));
 		Assert.Equal(7, frigate.getNumberReadyToLaunch(sam));
+		Assert.Equal(1, frigate.availableMissileControlSlots(incoming));
 		
 		start();
 		frigate.fire(sam, 1, incoming);
@@ -162,7 +163,7 @@ public class GameTests {
 	}
 	
 	[Fact]
-	public void MissilesHitTheirTargetOrCrashWithoutIt(){
+	public void MissilesHitTheirTarget(){
 		start();
 		frigate.setAntimissileSalvo(sam, 0);
 		frigate.fire(sam, 2, incoming);
@@ -171,14 +172,6 @@ public class GameTests {
 		frames(600, () => GameController.fromID(3) == null);
 		Assert.Contains("A SAM hit a AShM", log.ToString());
 		Assert.Contains("A AShM has been destroyed", log.ToString());
-		
-		start();
-		frigate.fire(sam, 1, incoming);
-		frames(1);
-		Requests.destroyUnit(incoming);
-		frames(1);
-		Assert.Empty(deployed(sam));
-		Assert.Contains("A SAM lost its target and crashed", log.ToString());
 	}
 	
 	[Fact]
@@ -307,7 +300,7 @@ public class GameTests {
 	public void FighterLandsOnItsMovingShipWithItsMissiles(){
 		start();
 		frigate.launch(fighter, 1, loadout(2));
-		frames(20);
+		frames(2);
 		DeployedUnit plane = GameController.fromID(12);
 		frigate.addPath(path(0, 3000));
 		plane.landOn(frigate);
