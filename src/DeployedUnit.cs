@@ -437,7 +437,7 @@ public class DeployedUnit : Unit {
 			}
 			
 			// A sector outside the module's arc collapses the contour to the unit's centre. The
-			// centre is added only once per blocked run, so no duplicate vertices are created.
+			// centre is added once per blocked run, not once per blocked sample.
 			if(!data.isAngleOk(angle)){
 				if(!holePreviouslyAdded){
 					contourBuilder.addVertex(new GameVertex(pos.x, pos.y));
@@ -445,6 +445,7 @@ public class DeployedUnit : Unit {
 				holePreviouslyAdded = true;
 				continue;
 			}
+			holePreviouslyAdded = false;
 			
 			RaycastHit hitInfo;
 			if(!template.getDisplayIgnoreRaycast() && Physics.Raycast(pos, direction, out hitInfo, maxRange, mask)){
@@ -940,7 +941,7 @@ public class DeployedUnit : Unit {
 		}
 		
 		// Check target
-		if(EMCON != (position.distance(path.getDestination()) < getClass().getDistanceRadarOn())){
+		if(EMCON != (position.distance(getDestination()) < getClass().getDistanceRadarOn())){
 			Requests.setEMCON(this, !EMCON);
 			
 			// GPS Guided can lock target

@@ -172,6 +172,11 @@ public class GameTests {
 		frames(600, () => GameController.fromID(3) == null);
 		Assert.Contains("A SAM hit a AShM", log.ToString());
 		Assert.Contains("A AShM has been destroyed", log.ToString());
+		
+		// Its path ends where the ship stood: it is still checked, and hits.
+		start(scenario => scenario["units"][2]["position"] = new JArray(0.5, 0, 0));
+		frames(2);
+		Assert.Contains("A AShM hit a Frigate", log.ToString());
 	}
 	
 	[Fact]
