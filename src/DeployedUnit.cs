@@ -152,7 +152,7 @@ public class DeployedUnit : Unit {
 		return path;
 	}
 	
-	public float getcurrentSpeed() {
+	public float getCurrentSpeed() {
 		return currentSpeed;
 	}
 	

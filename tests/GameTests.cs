@@ -87,7 +87,7 @@ public class GameTests {
 		Assert.Equal(2, frigate.getNumberIdleStored(fighter));
 		Assert.Equal(4, destroyer.getNumberReadyToLaunch(antiShip));
 		Assert.Equal(frigate, incoming.getTarget());
-		Assert.True(incoming.getcurrentSpeed() > 0);
+		Assert.True(incoming.getCurrentSpeed() > 0);
 	}
 	
 	[Fact]
@@ -100,7 +100,7 @@ public class GameTests {
 		Assert.Equal(300, frigate.getPosition().x());
 		Assert.Equal(400, frigate.getPosition().y());
 		frames(300);
-		Assert.Equal(0, frigate.getcurrentSpeed());
+		Assert.Equal(0, frigate.getCurrentSpeed());
 	}
 	
 	[Fact]
@@ -109,7 +109,7 @@ public class GameTests {
 		frigate.addPath(path(2000, 0));
 		frames(100);
 		Assert.Equal(0, frigate.getFuelLeft(frigate.getMainFuelType()));
-		Assert.Equal(0, frigate.getcurrentSpeed());
+		Assert.Equal(0, frigate.getCurrentSpeed());
 		Assert.NotNull(frigate.getPath());
 	}
 	
