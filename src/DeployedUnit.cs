@@ -94,7 +94,7 @@ public class DeployedUnit : Unit {
 		
 		// Z -10 places the unit sprite in front of path lines (-5) and behind direction and target
 		// lines (-11), given the camera's depth order.
-		gameObject = (GameObject) GameObject.Instantiate(instance, Converter.metersToGameCoo(position).getVector(-10), Quaternion.identity);
+		gameObject = GameObject.Instantiate(instance, Converter.metersToGameCoo(position).getVector(-10), Quaternion.identity);
 		gameObject.GetComponent<UnitBehavior>().setUnit(this);
 		unitSpriteRenderer = gameObject.GetComponentsInChildren<SpriteRenderer>()[0];
 		mapInfo = gameObject.transform.FindChild("Info").gameObject;
@@ -342,10 +342,9 @@ public class DeployedUnit : Unit {
 		mapInfo.SetActive(unitSpriteRenderer.enabled && (selected || isMouseOver));
 		
 		Relation relation = getOwner().getRelation(GameController.getPlayerCountry());
-		Vertex pos = position;
 		bool isTransferose = false;
 		gameObject.transform.position = Converter.metersToGameCoo(position).getVector(-10);
-		unitSpriteRenderer.transform.position = Converter.metersToGameCoo(pos).getVector(-10);
+		unitSpriteRenderer.transform.position = Converter.metersToGameCoo(position).getVector(-10);
 		unitSpriteRenderer.sprite = unitClass.getSprite(visibility[GameController.getPlayerCountry()], relation, false, isTransferose);
 	}
 	
@@ -382,8 +381,8 @@ public class DeployedUnit : Unit {
 	
 	private void addInfoText(string text, bool red = false){
 		string textType = red ? "RedText" : "Text";
-		GameObject prefab = ((GameObject) mapInfo.transform.FindChild("Canvas").FindChild(textType).gameObject);
-		GameObject newInfo = (GameObject) GameObject.Instantiate(prefab, mapInfo.transform.FindChild("Canvas"));
+		GameObject prefab = mapInfo.transform.FindChild("Canvas").FindChild(textType).gameObject;
+		GameObject newInfo = GameObject.Instantiate(prefab, mapInfo.transform.FindChild("Canvas"));
 		newInfo.SetActive(true);
 		newInfo.GetComponent<Text>().text = text;
 	}
@@ -423,7 +422,7 @@ public class DeployedUnit : Unit {
 		float minRange = Converter.metersToGameCoo(template.getMinRange());
 		// Displayed range is capped by the radar horizon, sqrt(2·R·h), using both heights plus a
 		// 10 000 m margin. For h = 10 000 m with R = 6 371 000 m, this is about 357 km.
-		float maxRange = Converter.metersToGameCoo(Mathf.Min(template.getMaxRange(), Mathf.Sqrt(2*Constants.EARTH_RADIUS*((float) position.z() + (float) data.getPosition().z() + 10000f))));
+		float maxRange = Converter.metersToGameCoo(Mathf.Min(template.getMaxRange(), Mathf.Sqrt(2*Constants.EARTH_RADIUS*(position.z() + data.getPosition().z() + 10000f))));
 		
 		// Layer mask for layer 2 only. Raycasts hit nothing else.
 		int mask = (int)Mathf.Pow(2, 2);
@@ -857,7 +856,7 @@ public class DeployedUnit : Unit {
 			if(triple._2 != null && GameController.fromID(triple._2.getID()) == null){
 				Requests.setLoadingState(triple._1, LoadingState.None);
 				replacements.Add(triple);
-			}else if(((LauncherModuleData) triple._1.getStore()).tryToFire((StoredUnit) triple._1, triple._2, triple._2 != null? triple._2.getPosition() : triple._3)){
+			}else if(((LauncherModuleData) triple._1.getStore()).tryToFire(triple._1, triple._2, triple._2 != null? triple._2.getPosition() : triple._3)){
 				replacements.Add(triple);
 			}
 		}
