@@ -328,13 +328,13 @@ public class DeployedUnit : Unit {
 			vertices.Add(waypoint.getVertex());
 		}
 		
-		Vector3[] ar = new Vector3[vertices.Count];
+		Vector3[] positions = new Vector3[vertices.Count];
 		for (int j = 0; j < vertices.Count; j++){
-			ar[j] = Converter.metersToGameCoo(vertices[j]).getVector(-5);
+			positions[j] = Converter.metersToGameCoo(vertices[j]).getVector(-5);
 		}
 		
 		pathLineRenderer.numPositions = vertices.Count;
-		pathLineRenderer.SetPositions(ar);
+		pathLineRenderer.SetPositions(positions);
 	}
 	
 	public void updateSprite(){
@@ -848,22 +848,22 @@ public class DeployedUnit : Unit {
 	}
 	
 	public void updateFireMissiles(){
-		List<Triple<StoredUnit, DeployedUnit, Vertex>> replacements = new List<Triple<StoredUnit, DeployedUnit, Vertex>>();
+		List<Triple<StoredUnit, DeployedUnit, Vertex>> toRemove = new List<Triple<StoredUnit, DeployedUnit, Vertex>>();
 		
 		foreach(Triple<StoredUnit, DeployedUnit, Vertex> triple in toBeFired){
 			// A target whose ID no longer resolves cancels the shot and releases the stored
 			// missile.
 			if(triple._2 != null && GameController.fromID(triple._2.getID()) == null){
 				Requests.setLoadingState(triple._1, LoadingState.None);
-				replacements.Add(triple);
+				toRemove.Add(triple);
 			}else if(((LauncherModuleData) triple._1.getStore()).tryToFire(triple._1, triple._2, triple._2 != null? triple._2.getPosition() : triple._3)){
-				replacements.Add(triple);
+				toRemove.Add(triple);
 			}
 		}
 		
 		// Removal is deferred because toBeFired cannot be modified while enumerating it.
-		foreach(Triple<StoredUnit, DeployedUnit, Vertex> pair in replacements){
-			toBeFired.Remove(pair);
+		foreach(Triple<StoredUnit, DeployedUnit, Vertex> triple in toRemove){
+			toBeFired.Remove(triple);
 		}
 	}
 	
@@ -872,7 +872,7 @@ public class DeployedUnit : Unit {
 			return;
 		}
 		
-		List<Transfert> replacements = new List<Transfert>();
+		List<Transfert> toRemove = new List<Transfert>();
 		foreach(Transfert transfert in transferts){
 			if(hasNoCurrentTransfert(transfert.toBeMoved.getID())){
 				// A launch transfert that reaches the launcher but cannot fire yet stays queued as
@@ -880,19 +880,19 @@ public class DeployedUnit : Unit {
 				if(transfert.destination.tryToTransfert(transfert.toBeMoved)){
 					if(transfert.shouldBeLaunched){
 						if(((LauncherModuleData) transfert.destination).tryToLaunch(transfert.toBeMoved)){
-							replacements.Add(transfert);
+							toRemove.Add(transfert);
 						}else{
 							Requests.setLoadingState(transfert.toBeMoved, LoadingState.ReadyToLaunch);
 						}
 					}else{
 						Requests.setLoadingState(transfert.toBeMoved, LoadingState.None);
-						replacements.Add(transfert);
+						toRemove.Add(transfert);
 					}
 				}
 			}
 		}
 		
-		foreach(Transfert transfert in replacements){
+		foreach(Transfert transfert in toRemove){
 			Requests.removeFromTransferts(this, transfert);
 		}
 	}
